@@ -1,0 +1,206 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Windows.Forms;
+using quickChartNS;
+
+namespace Win10_CPUMonitor
+{
+    /// <summary>
+    /// The main window. Its static fields are the settings that CommonFunctions loads and saves,
+    /// each starting at the default that loadSettings gives it.
+    /// </summary>
+    public class Form1 : Form
+    {
+        public static Boolean lockPosition = false;
+        public static Int16 refreshSpeed = 500;
+        public static Boolean singleInstance = false;
+        public static String StatusColor = "#FFFFFF";
+        public static String FrequencyColor = "#008BEF";
+        public static String speedLineColor = "#00538E";
+        public static Boolean DrawFrequency = false;
+        public static String CPUNameColor = "#FF0000";
+        public static String SystemBGColor = "#000000";
+        public static Double MainOpacity = .85;
+        public static String BorderColor = "#EFEFEF";
+        public static Boolean DrawBorder = false;
+        public static String HeaderColor = "#00FF00";
+        public static String LineColor = "#0074FF";
+        public static String ChartBGColor = "#000000";
+        public static String ChartBorderColor = "#686768";
+        public static String CellColor = "#002F51";
+        public static Boolean ChartAutoZoom = false;
+        public static Int16 posTop = -1;
+        public static Int16 posLeft = -1;
+        public static String networkInterface = "";
+        public static String networkDownColor = "#0094FF";
+        public static String networkUpColor = "#FF6A00";
+        public static Boolean checkUpdate = false;
+        public static Boolean alwaysOnTop = false;
+        public static String diskIndex = "_Total";
+        public static Boolean showDQL = false;
+        public static Int16 drawQuality = 4;
+        public static String drawColors = "16bit";
+        // Today's network totals in bytes, kept in the history file.
+        public static long totalDown = 0;
+        public static long totalUp = 0;
+
+        // The window's current place, which setChildPos puts child windows beside.
+        public static Int32 TopPoint;
+        public static Int32 LeftPoint;
+
+        internal PictureBox chartBox = new PictureBox();
+        internal Label statusLabel = new Label();
+        internal Timer refreshTimer = new Timer();
+        internal PerformanceCounter cpuCounter;
+
+        // CPU load history, oldest first; the newest sample is shifted in at the end.
+        internal long[] cpuHistory = new long[50];
+        // The chart's grid, made once by quickChart and handed to every later draw.
+        private Bitmap chartBackground;
+        private Size dragOffset;
+
+        public Form1()
+        {
+            FormBorderStyle = FormBorderStyle.None;
+            StartPosition = FormStartPosition.Manual;
+            Font = new Font("Arial", 7.5F);
+            ClientSize = new Size(175, 145);
+            chartBox.SetBounds(5, 18, 165, 90);
+            statusLabel.SetBounds(5, 125, 165, 14);
+
+            ContextMenuStrip = new ContextMenuStrip();
+            ContextMenuStrip.Items.Add("Exit", null, delegate { Close(); });
+
+            Controls.AddRange(new Control[] { chartBox, statusLabel });
+            foreach (Control control in Controls)
+                control.ContextMenuStrip = ContextMenuStrip;
+            foreach (Control control in new Control[] { this, chartBox, statusLabel })
+            {
+                control.MouseDown += dragMouseDown;
+                control.MouseMove += dragMouseMove;
+                control.MouseUp += dragMouseUp;
+            }
+
+            if (posLeft == -1 && posTop == -1)
+                Location = new Point(Screen.PrimaryScreen.WorkingArea.Right - Width, Screen.PrimaryScreen.WorkingArea.Top);
+            else
+                Location = new Point(posLeft, posTop);
+            TopPoint = Top;
+            LeftPoint = Left;
+
+            FormClosing += delegate { CommonFunctions.saveSettings(); };
+            refreshTimer.Tick += refreshTimer_Tick;
+            applySettings();
+            refreshTimer.Start();
+        }
+
+        /// <summary>
+        /// Puts the settings in the static fields into effect. The chart's background is made anew
+        /// on the next draw.
+        /// </summary>
+        internal void applySettings()
+        {
+            BackColor = ColorTranslator.FromHtml(SystemBGColor);
+            Opacity = MainOpacity;
+            TopMost = alwaysOnTop;
+            statusLabel.ForeColor = ColorTranslator.FromHtml(StatusColor);
+            refreshTimer.Interval = refreshSpeed;
+            chartBackground = null;
+            Invalidate();
+        }
+
+        /// <summary>
+        /// Reads a counter, making it first where it is missing. A counter that fails is written
+        /// to debug.log and reads 0, so the window goes on.
+        /// </summary>
+        private static float readCounter(ref PerformanceCounter counter, String category, String name, String instance)
+        {
+            try
+            {
+                if (counter == null)
+                    counter = new PerformanceCounter(category, name, instance);
+                return counter.NextValue();
+            }
+            catch (Exception ex)
+            {
+                CommonFunctions.debugLog(category + "\\" + name + "(" + instance + "): " + ex.Message);
+                return 0;
+            }
+        }
+
+        internal void refreshTimer_Tick(object sender, EventArgs e)
+        {
+            Array.Copy(cpuHistory, 1, cpuHistory, 0, cpuHistory.Length - 1);
+            cpuHistory[cpuHistory.Length - 1] = (long)readCounter(ref cpuCounter, "Processor", "% Processor Time", "_Total");
+            statusLabel.Text = "CPU: " + cpuHistory[cpuHistory.Length - 1] + "%";
+            drawChart();
+        }
+
+        private void drawChart()
+        {
+            quickChart chart = new quickChart(chartBox.Width, chartBox.Height);
+            chart.topdownSpace = 15;
+            chart.leftrightSpace = 5;
+            chart.ShowNoTexts = true;
+            chart.SetLineColor = LineColor;
+            chart.SetBackgroundColor = ChartBGColor;
+            chart.SetBorderColor = ChartBorderColor;
+            chart.SetCellColor = CellColor;
+            chart.SetHeadercolor = HeaderColor;
+            chart.SetQualityLevel = drawQuality;
+            chart.SetdrawQuality = drawColors;
+            chart.ForceHighestValue = ChartAutoZoom ? -1 : 100;
+            chart.Values = cpuHistory;
+            chart.Header = "CPU " + cpuHistory[cpuHistory.Length - 1] + "%";
+            try
+            {
+                if (chartBackground == null)
+                    chartBackground = chart.Draw(true);
+                Image oldImage = chartBox.Image;
+                chartBox.Image = chart.Draw(false, chartBackground);
+                if (oldImage != null)
+                    oldImage.Dispose();
+            }
+            catch (Exception ex)
+            {
+                // libgdiplus cannot draw on 16-bit bitmaps; the window goes on without a chart.
+                CommonFunctions.debugLog("Chart: " + ex.Message);
+            }
+        }
+
+        private void dragMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left)
+                dragOffset = new Size(Cursor.Position.X - Left, Cursor.Position.Y - Top);
+        }
+
+        private void dragMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left && !lockPosition)
+                Location = Cursor.Position - dragOffset;
+        }
+
+        /// <summary>
+        /// On release the new place is stored and written, unless the position is locked.
+        /// </summary>
+        internal void dragMouseUp(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left || lockPosition)
+                return;
+            posLeft = (Int16)Left;
+            posTop = (Int16)Top;
+            LeftPoint = Left;
+            TopPoint = Top;
+            CommonFunctions.saveSettings();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (DrawBorder)
+                using (Pen borderPen = new Pen(ColorTranslator.FromHtml(BorderColor)))
+                    e.Graphics.DrawRectangle(borderPen, 0, 0, Width - 1, Height - 1);
+        }
+    }
+}
