@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Management;
 using System.Windows.Forms;
 using quickChartNS;
 
@@ -49,13 +50,18 @@ namespace Win10_CPUMonitor
         public static Int32 TopPoint;
         public static Int32 LeftPoint;
 
+        internal Label cpuNameLabel = new Label();
         internal PictureBox chartBox = new PictureBox();
+        internal Label speedLabel = new Label();
         internal Label statusLabel = new Label();
         internal Timer refreshTimer = new Timer();
-        internal PerformanceCounter cpuCounter;
+        private PerformanceCounter cpuCounter;
+        private PerformanceCounter diskCounter;
 
-        // CPU load history, oldest first; the newest sample is shifted in at the end.
+        // CPU load and speed (percent of the highest) histories, oldest first; the newest sample
+        // is shifted in at the end.
         internal long[] cpuHistory = new long[50];
+        private long[] speedHistory = new long[50];
         // The chart's grid, made once by quickChart and handed to every later draw.
         private Bitmap chartBackground;
         private Size dragOffset;
@@ -66,16 +72,18 @@ namespace Win10_CPUMonitor
             StartPosition = FormStartPosition.Manual;
             Font = new Font("Arial", 7.5F);
             ClientSize = new Size(175, 145);
+            cpuNameLabel.SetBounds(5, 3, 165, 14);
             chartBox.SetBounds(5, 18, 165, 90);
+            speedLabel.SetBounds(5, 110, 165, 14);
             statusLabel.SetBounds(5, 125, 165, 14);
 
             ContextMenuStrip = new ContextMenuStrip();
             ContextMenuStrip.Items.Add("Exit", null, delegate { Close(); });
 
-            Controls.AddRange(new Control[] { chartBox, statusLabel });
+            Controls.AddRange(new Control[] { cpuNameLabel, chartBox, speedLabel, statusLabel });
             foreach (Control control in Controls)
                 control.ContextMenuStrip = ContextMenuStrip;
-            foreach (Control control in new Control[] { this, chartBox, statusLabel })
+            foreach (Control control in new Control[] { this, cpuNameLabel, chartBox, speedLabel, statusLabel })
             {
                 control.MouseDown += dragMouseDown;
                 control.MouseMove += dragMouseMove;
@@ -105,26 +113,29 @@ namespace Win10_CPUMonitor
             Opacity = MainOpacity;
             TopMost = alwaysOnTop;
             statusLabel.ForeColor = ColorTranslator.FromHtml(StatusColor);
+            cpuNameLabel.ForeColor = ColorTranslator.FromHtml(CPUNameColor);
+            speedLabel.ForeColor = ColorTranslator.FromHtml(FrequencyColor);
             refreshTimer.Interval = refreshSpeed;
             chartBackground = null;
+            diskCounter = null;
             Invalidate();
         }
 
         /// <summary>
-        /// Reads a counter, making it first where it is missing. A counter that fails is written
-        /// to debug.log and reads 0, so the window goes on.
+        /// Reads a counter, making it first where it is missing. A counter or query that fails is
+        /// written to debug.log and reads 0, so the window goes on.
         /// </summary>
-        private static float readCounter(ref PerformanceCounter counter, String category, String name, String instance)
+        private static float readCounter(ref PerformanceCounter counter, Func<PerformanceCounter> newCounter)
         {
             try
             {
                 if (counter == null)
-                    counter = new PerformanceCounter(category, name, instance);
+                    counter = newCounter();
                 return counter.NextValue();
             }
             catch (Exception ex)
             {
-                CommonFunctions.debugLog(category + "\\" + name + "(" + instance + "): " + ex.Message);
+                CommonFunctions.debugLog("Counter: " + ex.Message);
                 return 0;
             }
         }
@@ -132,9 +143,42 @@ namespace Win10_CPUMonitor
         internal void refreshTimer_Tick(object sender, EventArgs e)
         {
             Array.Copy(cpuHistory, 1, cpuHistory, 0, cpuHistory.Length - 1);
-            cpuHistory[cpuHistory.Length - 1] = (long)readCounter(ref cpuCounter, "Processor", "% Processor Time", "_Total");
-            statusLabel.Text = "CPU: " + cpuHistory[cpuHistory.Length - 1] + "%";
+            Array.Copy(speedHistory, 1, speedHistory, 0, speedHistory.Length - 1);
+            cpuHistory[cpuHistory.Length - 1] = (long)readCounter(ref cpuCounter, () => new PerformanceCounter("Processor", "% Processor Time", "_Total"));
+            readProcessor();
+
+            // The disk's instance is "_Total" or the name that rescanMasterDrive gives, such as
+            // "0 C: D:".
+            float disk = readCounter(ref diskCounter, () => new PerformanceCounter("PhysicalDisk", showDQL ? "Current Disk Queue Length" : "% Disk Time",
+                diskIndex == "_Total" ? "_Total" : CommonFunctions.rescanMasterDrive(diskIndex)));
+            statusLabel.Text = "CPU: " + cpuHistory[cpuHistory.Length - 1] + "%  " + (showDQL ? "Disk queue: " + disk.ToString("0.##") : "Disk: " + disk.ToString("0") + "%");
             drawChart();
+        }
+
+        /// <summary>
+        /// The CPU's name and current speed from WMI; the speed is also kept as a percentage of the
+        /// highest speed for the chart's second line.
+        /// </summary>
+        private void readProcessor()
+        {
+            try
+            {
+                ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT Name, CurrentClockSpeed, MaxClockSpeed FROM Win32_Processor");
+                foreach (ManagementObject processor in query.Get())
+                {
+                    long currentMHz = Convert.ToInt64(processor["CurrentClockSpeed"]);
+                    long maxMHz = Convert.ToInt64(processor["MaxClockSpeed"]);
+                    cpuNameLabel.Text = processor["Name"].ToString().Trim();
+                    speedLabel.Text = currentMHz + " MHz";
+                    speedHistory[speedHistory.Length - 1] = maxMHz > 0 ? currentMHz * 100 / maxMHz : 0;
+                    break;
+                }
+                query.Dispose();
+            }
+            catch (Exception ex)
+            {
+                CommonFunctions.debugLog("Win32_Processor: " + ex.Message);
+            }
         }
 
         private void drawChart()
@@ -152,6 +196,11 @@ namespace Win10_CPUMonitor
             chart.SetdrawQuality = drawColors;
             chart.ForceHighestValue = ChartAutoZoom ? -1 : 100;
             chart.Values = cpuHistory;
+            if (DrawFrequency)
+            {
+                chart.ValuesB = speedHistory;
+                chart.SetBLineColor = speedLineColor;
+            }
             chart.Header = "CPU " + cpuHistory[cpuHistory.Length - 1] + "%";
             try
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Management;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -47,6 +49,20 @@ namespace Win10_CPUMonitor.Tests
                 Assert.Equal(form.chartBox.Size, form.chartBox.Image.Size);
                 Assert.True(TestProfile.HasPixel((Bitmap)form.chartBox.Image, "#FF0000"));
                 Assert.StartsWith("CPU: ", form.statusLabel.Text);
+            }
+        }
+
+        [Fact]
+        public void ShowsCpuNameAndSpeedFromWmi()
+        {
+            using (Form1 form = new Form1())
+            using (ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT Name FROM Win32_Processor"))
+            {
+                form.refreshTimer_Tick(null, EventArgs.Empty);
+                String name = query.Get().Cast<ManagementObject>().First()["Name"].ToString();
+                Assert.NotEqual("", name);
+                Assert.Equal(name, form.cpuNameLabel.Text);
+                Assert.EndsWith(" MHz", form.speedLabel.Text);
             }
         }
 
