@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Linq;
 using System.Management;
+using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using quickChartNS;
 
@@ -54,6 +56,8 @@ namespace Win10_CPUMonitor
         internal PictureBox chartBox = new PictureBox();
         internal Label speedLabel = new Label();
         internal Label statusLabel = new Label();
+        internal Label downLabel = new Label();
+        internal Label upLabel = new Label();
         internal Timer refreshTimer = new Timer();
         private PerformanceCounter cpuCounter;
         private PerformanceCounter diskCounter;
@@ -62,6 +66,10 @@ namespace Win10_CPUMonitor
         // is shifted in at the end.
         internal long[] cpuHistory = new long[50];
         private long[] speedHistory = new long[50];
+        // The watched interface and its byte counts at the last tick; -1 until the first one.
+        private NetworkInterface watchedInterface;
+        private long lastReceived = -1;
+        private long lastSent = -1;
         // The chart's grid, made once by quickChart and handed to every later draw.
         private Bitmap chartBackground;
         private Size dragOffset;
@@ -71,19 +79,26 @@ namespace Win10_CPUMonitor
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.Manual;
             Font = new Font("Arial", 7.5F);
-            ClientSize = new Size(175, 145);
+            ClientSize = new Size(175, 173);
             cpuNameLabel.SetBounds(5, 3, 165, 14);
             chartBox.SetBounds(5, 18, 165, 90);
             speedLabel.SetBounds(5, 110, 165, 14);
             statusLabel.SetBounds(5, 125, 165, 14);
+            downLabel.SetBounds(5, 141, 82, 28);
+            upLabel.SetBounds(88, 141, 82, 28);
+            foreach (Label networkLabel in new Label[] { downLabel, upLabel })
+            {
+                networkLabel.ImageAlign = ContentAlignment.MiddleLeft;
+                networkLabel.TextAlign = ContentAlignment.MiddleRight;
+            }
 
             ContextMenuStrip = new ContextMenuStrip();
             ContextMenuStrip.Items.Add("Exit", null, delegate { Close(); });
 
-            Controls.AddRange(new Control[] { cpuNameLabel, chartBox, speedLabel, statusLabel });
+            Controls.AddRange(new Control[] { cpuNameLabel, chartBox, speedLabel, statusLabel, downLabel, upLabel });
             foreach (Control control in Controls)
                 control.ContextMenuStrip = ContextMenuStrip;
-            foreach (Control control in new Control[] { this, cpuNameLabel, chartBox, speedLabel, statusLabel })
+            foreach (Control control in new Control[] { this, cpuNameLabel, chartBox, speedLabel, statusLabel, downLabel, upLabel })
             {
                 control.MouseDown += dragMouseDown;
                 control.MouseMove += dragMouseMove;
@@ -97,7 +112,15 @@ namespace Win10_CPUMonitor
             TopPoint = Top;
             LeftPoint = Left;
 
-            FormClosing += delegate { CommonFunctions.saveSettings(); };
+            long[] totals = CommonFunctions.getNetworkPerfData();
+            totalDown = totals[0];
+            totalUp = totals[1];
+
+            FormClosing += delegate
+            {
+                CommonFunctions.saveSettings();
+                CommonFunctions.saveNetworkPerfData();
+            };
             refreshTimer.Tick += refreshTimer_Tick;
             applySettings();
             refreshTimer.Start();
@@ -115,9 +138,19 @@ namespace Win10_CPUMonitor
             statusLabel.ForeColor = ColorTranslator.FromHtml(StatusColor);
             cpuNameLabel.ForeColor = ColorTranslator.FromHtml(CPUNameColor);
             speedLabel.ForeColor = ColorTranslator.FromHtml(FrequencyColor);
+            downLabel.ForeColor = ColorTranslator.FromHtml(networkDownColor);
+            downLabel.Image = CommonFunctions.drawArrow(true, networkDownColor);
+            upLabel.ForeColor = ColorTranslator.FromHtml(networkUpColor);
+            upLabel.Image = CommonFunctions.drawArrow(false, networkUpColor);
             refreshTimer.Interval = refreshSpeed;
             chartBackground = null;
             diskCounter = null;
+
+            // While no interface is named, the first one that is up and not a loopback.
+            watchedInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(adapter => networkInterface == "" ?
+                adapter.OperationalStatus == OperationalStatus.Up && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback : adapter.Name == networkInterface);
+            lastReceived = -1;
+            lastSent = -1;
             Invalidate();
         }
 
@@ -152,7 +185,47 @@ namespace Win10_CPUMonitor
             float disk = readCounter(ref diskCounter, () => new PerformanceCounter("PhysicalDisk", showDQL ? "Current Disk Queue Length" : "% Disk Time",
                 diskIndex == "_Total" ? "_Total" : CommonFunctions.rescanMasterDrive(diskIndex)));
             statusLabel.Text = "CPU: " + cpuHistory[cpuHistory.Length - 1] + "%  " + (showDQL ? "Disk queue: " + disk.ToString("0.##") : "Disk: " + disk.ToString("0") + "%");
+            readNetwork();
             drawChart();
+        }
+
+        /// <summary>
+        /// The bytes received and sent since the last tick give the speeds and are added to today's
+        /// totals, which are written at once.
+        /// </summary>
+        private void readNetwork()
+        {
+            if (watchedInterface == null)
+                return;
+            try
+            {
+                IPv4InterfaceStatistics statistics = watchedInterface.GetIPv4Statistics();
+                long down = lastReceived < 0 ? 0 : statistics.BytesReceived - lastReceived;
+                long up = lastSent < 0 ? 0 : statistics.BytesSent - lastSent;
+                lastReceived = statistics.BytesReceived;
+                lastSent = statistics.BytesSent;
+                totalDown += down;
+                totalUp += up;
+                downLabel.Text = formatBytes(down * 1000 / refreshTimer.Interval) + "/s\n" + formatBytes(totalDown);
+                upLabel.Text = formatBytes(up * 1000 / refreshTimer.Interval) + "/s\n" + formatBytes(totalUp);
+                CommonFunctions.saveNetworkPerfData();
+            }
+            catch (Exception ex)
+            {
+                CommonFunctions.debugLog("Network: " + ex.Message);
+            }
+        }
+
+        private static String formatBytes(double bytes)
+        {
+            String[] units = { "B", "KB", "MB", "GB", "TB" };
+            int unit = 0;
+            while (bytes >= 1024 && unit < units.Length - 1)
+            {
+                bytes /= 1024;
+                unit++;
+            }
+            return bytes.ToString(unit == 0 ? "0" : "0.0") + " " + units[unit];
         }
 
         /// <summary>

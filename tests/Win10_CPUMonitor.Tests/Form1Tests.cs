@@ -3,6 +3,8 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Management;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -63,6 +65,26 @@ namespace Win10_CPUMonitor.Tests
                 Assert.NotEqual("", name);
                 Assert.Equal(name, form.cpuNameLabel.Text);
                 Assert.EndsWith(" MHz", form.speedLabel.Text);
+            }
+        }
+
+        [Fact]
+        public void TickAddsTrafficOfTheWatchedInterface()
+        {
+            Form1.networkInterface = "lo";
+            using (Form1 form = new Form1())
+            using (UdpClient client = new UdpClient())
+            {
+                form.refreshTimer_Tick(null, EventArgs.Empty);
+                long totalDown = Form1.totalDown;
+                for (int i = 0; i < 100; i++)
+                    client.Send(new byte[1000], 1000, new IPEndPoint(IPAddress.Loopback, 9));
+                form.refreshTimer_Tick(null, EventArgs.Empty);
+
+                Assert.InRange(Form1.totalDown - totalDown, 100000, 10000000);
+                Assert.InRange(Form1.totalUp, 100000, 10000000);
+                Assert.Equal(new long[] { Form1.totalDown, Form1.totalUp }, CommonFunctions.getNetworkPerfData());
+                Assert.EndsWith("/s\n" + (Form1.totalDown / 1024.0).ToString("0.0") + " KB", form.downLabel.Text);
             }
         }
 
