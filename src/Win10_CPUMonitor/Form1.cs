@@ -93,6 +93,7 @@ namespace Win10_CPUMonitor
             }
 
             ContextMenuStrip = new ContextMenuStrip();
+            ContextMenuStrip.Items.Add("Settings", null, delegate { new SettingsForm(this).Show(this); });
             ContextMenuStrip.Items.Add("Exit", null, delegate { Close(); });
 
             Controls.AddRange(new Control[] { cpuNameLabel, chartBox, speedLabel, statusLabel, downLabel, upLabel });

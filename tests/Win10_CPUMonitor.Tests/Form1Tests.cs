@@ -126,7 +126,7 @@ namespace Win10_CPUMonitor.Tests
             Form1 form = new Form1();
             form.Show();
             Form1.LineColor = "#ABCDEF";
-            form.ContextMenuStrip.Items[0].PerformClick();
+            form.ContextMenuStrip.Items[1].PerformClick();
             Assert.True(form.IsDisposed);
             Assert.Contains("LineColor=#ABCDEF", File.ReadAllText(TestProfile.SettingsFile));
         }
