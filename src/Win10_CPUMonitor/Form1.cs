@@ -97,10 +97,9 @@ namespace Win10_CPUMonitor
             ContextMenuStrip.Items.Add("Exit", null, delegate { Close(); });
 
             Controls.AddRange(new Control[] { cpuNameLabel, chartBox, speedLabel, statusLabel, downLabel, upLabel });
-            foreach (Control control in Controls)
-                control.ContextMenuStrip = ContextMenuStrip;
-            foreach (Control control in new Control[] { this, cpuNameLabel, chartBox, speedLabel, statusLabel, downLabel, upLabel })
+            foreach (Control control in Controls.Cast<Control>().Concat(new Control[] { this }))
             {
+                control.ContextMenuStrip = ContextMenuStrip;
                 control.MouseDown += dragMouseDown;
                 control.MouseMove += dragMouseMove;
                 control.MouseUp += dragMouseUp;
@@ -287,7 +286,8 @@ namespace Win10_CPUMonitor
             }
             catch (Exception ex)
             {
-                // libgdiplus cannot draw on 16-bit bitmaps; the window goes on without a chart.
+                // A chart that cannot be drawn (libgdiplus has no 16-bit bitmaps) is logged, and the
+                // window goes on without it.
                 CommonFunctions.debugLog("Chart: " + ex.Message);
             }
         }
