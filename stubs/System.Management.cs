@@ -68,21 +68,29 @@ namespace System.Management
             return new ManagementObject[0];
         }
 
+        // The name does not change while the program runs, so lscpu is asked once, not on every
+        // query.
+        private static String processorName;
+
         private static ManagementObject getProcessor()
         {
             String cpuInfo = File.ReadAllText("/proc/cpuinfo");
-            Match name = Regex.Match(cpuInfo, @"^model name\s*:\s*(.+)$", RegexOptions.Multiline);
-            if (!name.Success)
+            if (processorName == null)
             {
-                Process lscpu = Process.Start(new ProcessStartInfo("lscpu") { UseShellExecute = false, RedirectStandardOutput = true });
-                name = Regex.Match(lscpu.StandardOutput.ReadToEnd(), @"^Model name\s*:\s*(.+)$", RegexOptions.Multiline);
-                lscpu.WaitForExit();
+                Match name = Regex.Match(cpuInfo, @"^model name\s*:\s*(.+)$", RegexOptions.Multiline);
+                if (!name.Success)
+                {
+                    Process lscpu = Process.Start(new ProcessStartInfo("lscpu") { UseShellExecute = false, RedirectStandardOutput = true });
+                    name = Regex.Match(lscpu.StandardOutput.ReadToEnd(), @"^Model name\s*:\s*(.+)$", RegexOptions.Multiline);
+                    lscpu.WaitForExit();
+                }
+                processorName = name.Groups[1].Value.Trim();
             }
             Match cpuMHz = Regex.Match(cpuInfo, @"^cpu MHz\s*:\s*([\d.]+)", RegexOptions.Multiline);
             UInt32 infoMHz = cpuMHz.Success ? (UInt32)Double.Parse(cpuMHz.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) : 0;
 
             return new ManagementObject(new Dictionary<String, Object> {
-                { "Name", name.Groups[1].Value.Trim() },
+                { "Name", processorName },
                 { "CurrentClockSpeed", readMHz("scaling_cur_freq", infoMHz) },
                 { "MaxClockSpeed", readMHz("cpuinfo_max_freq", infoMHz) } });
         }
