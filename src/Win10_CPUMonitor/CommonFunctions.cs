@@ -204,10 +204,10 @@ namespace Win10_CPUMonitor
                 rightScreen = Screen.PrimaryScreen;
             }
 
-            // The bottom edge is clamped against the working-area height so the child does not
+            // The bottom edge is clamped against the working area's bottom so the child does not
             // extend below the taskbar region.
-            if (thisObject.Top + thisObject.Height > rightScreen.WorkingArea.Height)
-                thisObject.Top = rightScreen.WorkingArea.Height - thisObject.Height;
+            if (thisObject.Top + thisObject.Height > rightScreen.WorkingArea.Bottom)
+                thisObject.Top = rightScreen.WorkingArea.Bottom - thisObject.Height;
             // If there is no room on the left, the child moves to the right side, 175 pixels past
             // the main form's left edge.
             if (thisObject.Left < 0)
@@ -415,7 +415,7 @@ namespace Win10_CPUMonitor
                 {
                     // The history is trimmed to the newest 89 lines so that, after today's line is
                     // appended, it holds at most 90 days.
-                    if (lineCounter > 90)
+                    if (lineCounter > 89)
                     {
                         string[] leftLines = System.IO.File.ReadAllLines(historyFile);
                         // Moves the last 89 lines to the front. For example, with 95 lines,

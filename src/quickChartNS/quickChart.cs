@@ -355,6 +355,8 @@ namespace quickChartNS
                 lineWidth = value;
                 pen_fillColor.Dispose();
                 pen_fillColor = new Pen(fillColor, lineWidth);
+                pen_fillColorB.Dispose();
+                pen_fillColorB = new Pen(fillColorB, lineWidth);
             }
         }
 
@@ -496,6 +498,7 @@ namespace quickChartNS
             borderColor = System.Drawing.Color.Black;
             bgCellColor = System.Drawing.Color.Gainsboro;
             fillColor = Brushes.SteelBlue;
+            fillColorB = Brushes.Orange;
             textColor = Brushes.Black;
             waterMarkColor =  Brushes.Silver;
             headerColor = Brushes.Black;
@@ -504,10 +507,12 @@ namespace quickChartNS
             pen_CellPen = new Pen(bgCellColor);
             pen_BorderColor = new Pen(borderColor);
             pen_fillColor = new Pen(fillColor,lineWidth);
+            pen_fillColorB = new Pen(fillColorB, lineWidth);
             font_legendText = new Font(fontFamily, 8f);
             font_headerText = new Font(fontFamily, fontSize, fontStyle);
 
             independentLines = false;
+            forceHighestValue = -1;
             showTexts = false;
             showAllTexts = false;
             withBGCells = true;
@@ -559,15 +564,15 @@ namespace quickChartNS
                 }
             }
 
-            // Pens, fonts and graphics are released before throwing, as in the length check above.
+            // The Graphics is released before throwing, as in the length check above.
             if (dataArrayL==0)
             {
                 this.innerDispose();
                 throw new Exception("Data array is empty!");     
             }
 
-            // A passed background turns reUseBitmap on, and nothing in Draw turns it off again, so
-            // later calls keep starting from bg.
+            // A passed background turns reUseBitmap on, and only a background-only call turns it
+            // off again, so later calls keep starting from bg.
             if (background != null)
             {
                 bg = background;
@@ -586,9 +591,12 @@ namespace quickChartNS
                 reUseBitmap = true;
             }
 
-            // Background mode always starts from fresh blank bitmaps, whatever was set up above.
+            // Background mode always starts from fresh blank bitmaps, whatever was set up above,
+            // and draws them in full.
             if (generateBG)
             {
+                reUseBitmap = false;
+                bitmap.Dispose();
                 bitmap = new Bitmap(Width, Height, this.pf);
                 bg = new Bitmap(Width, Height, this.pf);
             }
@@ -636,13 +644,14 @@ namespace quickChartNS
                     int bmRight = Width - LeftRightSpace - BCS;
                     int bmTemp = 0;
 
-                    // One loop serves both directions, so horizontal lines are drawn only while i
-                    // is below both colCount and rowCount.
-                    for (int i = 0; i < colCount; i++)
+                    // One loop serves both directions up to the larger count, and each line is drawn
+                    // only while i is below its own count.
+                    for (int i = 0; i < Math.Max(colCount, rowCount); i++)
                     {
                         bmTemp = i * BCS;
                         if ((verticalLines) || withBGCells)
-                            graph.DrawLine(pen_CellPen, x2Space + bmTemp, y2Space, x2Space + bmTemp, bmBottom);
+                            if (i < colCount)
+                                graph.DrawLine(pen_CellPen, x2Space + bmTemp, y2Space, x2Space + bmTemp, bmBottom);
 
                         if ((horizontalLines) || withBGCells)
                             if (i < rowCount)
@@ -663,16 +672,18 @@ namespace quickChartNS
                     // The x axis sits at Height - y2Space, 256 - 50 = 206 with defaults, which
                     // equals drawBottom below.
                     graph.DrawLine(pen_BorderColor, LeftRightSpace, Height - y2Space, Width - LeftRightSpace, Height - y2Space);
+                    pen_BorderColor.EndCap = LineCap.NoAnchor;
                 }
             }
 
-            // In background-only mode the result is stored as bg and returned before innerDispose,
-            // so pens and fonts stay usable. The caller gets the same object as bg, and disposing
-            // it breaks later reuse through new Bitmap(bg).
+            // In background-only mode the result is stored as bg and returned. The caller gets the
+            // same object as bg, and disposing it breaks later reuse through new Bitmap(bg).
             if (generateBG)
             {
                 reUseBitmap = true;
+                bg.Dispose();
                 bg = bitmap;
+                graph.Dispose();
                 return bitmap;
             }
 
@@ -738,8 +749,8 @@ namespace quickChartNS
                 float lineYp = 0;
                 float textY = drawBottom + BCS;
                 int oneMarker = 0;
-                // Without showAllTexts only this middle point is labelled, for example index 50 of
-                // 100.
+                // Without showAllTexts only this middle point and the last are labelled, for example
+                // index 50 of 100.
                 if (!noText)
                     oneMarker = (int)Math.Truncate(Convert.ToDouble(dataArrayL) / 2);
 
@@ -787,14 +798,13 @@ namespace quickChartNS
                             if ((oneMarker == i) && (!noText))
                                 graph.DrawString(markerText, font_legendText, textColor, lineX, textY);
                         }
-                        else
-                            if (i == dataArrayL - 1)
-                            {
-                                if (arrowLineEnd)
-                                    pen_fillColor.EndCap = LineCap.ArrowAnchor;
-                                if (!noText)
-                                    graph.DrawString(markerText, font_legendText, textColor, lineX, textY);
-                            }
+                        if (i == dataArrayL - 1)
+                        {
+                            if (arrowLineEnd)
+                                pen_fillColor.EndCap = LineCap.ArrowAnchor;
+                            if (!noText)
+                                graph.DrawString(markerText, font_legendText, textColor, lineX, textY);
+                        }
                        
 
                         graph.DrawLine(pen_fillColor, x2Space + (pointMultiplier * (i)), lineYp, x2Space + (pointMultiplier * (i + 1)), lineY);
@@ -803,6 +813,8 @@ namespace quickChartNS
                     lineYp = lineY;
 
                }
+               // The pens stay for the next Draw, so their end arrows are taken off again.
+               pen_fillColor.EndCap = LineCap.NoAnchor;
 
                // Independent lines give the second series its own top, so its height is not
                // comparable with the first series.
@@ -836,10 +848,10 @@ namespace quickChartNS
                      }
                      else
                      {
-                        if (i == dataArrayL - 1)
+                        if (i == lastValue - 1)
                         {
                             if (arrowLineEnd)
-                                pen_fillColor.EndCap = LineCap.ArrowAnchor;
+                                pen_fillColorB.EndCap = LineCap.ArrowAnchor;
                         }
 
                         graph.DrawLine(pen_fillColorB, x2Space + (pointMultiplier * (i)), lineYp, x2Space + (pointMultiplier * (i + 1)), lineY);
@@ -848,10 +860,11 @@ namespace quickChartNS
                      lineYp = lineY;
 
                  }
+                pen_fillColorB.EndCap = LineCap.NoAnchor;
             }
 
             // drawing header text
-            graph.DrawString(headerText, new Font(fontFamily, fontSize, fontStyle), headerColor, x2Space, BCS);
+            graph.DrawString(headerText, font_headerText, headerColor, x2Space, BCS);
 
             // drawing highest,lowest text
             if ((highestValue > 0) && (!noText))
@@ -872,8 +885,8 @@ namespace quickChartNS
             graph.DrawString(waterMark, font_legendText, waterMarkColor, Width - markerWidth.Width - LeftRightSpace, Height - markerWidth.Height - BCS);
                 
 
-            // Pens, fonts and the Graphics are released after every full draw, and the returned
-            // bitmap is not.
+            // Only the Graphics is released after every full draw; pens and fonts stay for the next
+            // Draw, and the returned bitmap is not released.
             this.innerDispose();
                 return bitmap;
              
@@ -882,6 +895,16 @@ namespace quickChartNS
 
         private void innerDispose()
         {
+            if (graph != null)
+                graph.Dispose();
+        }
+
+        /// <summary>
+        /// Pens, fonts and the bitmap are freed here. The bitmap is the same object Draw returned,
+        /// so this also disposes the caller's image.
+        /// </summary>
+        public void Dispose()
+        {
             pen_CellPen.Dispose();
             pen_BorderColor.Dispose();
             pen_fillColor.Dispose();
@@ -889,16 +912,6 @@ namespace quickChartNS
             font_legendText.Dispose();
             font_headerText.Dispose();
 
-            if (graph != null)
-                graph.Dispose();
-        }
-
-        /// <summary>
-        /// Only the bitmap is freed here, and it is the same object Draw returned, so this also
-        /// disposes the caller's image.
-        /// </summary>
-        public void Dispose()
-        {
             bitmap.Dispose();
         }
 

@@ -9,11 +9,20 @@ namespace Win10_CPUMonitor.Tests
     {
         private static quickChart newChart(long[] values)
         {
-            quickChart chart = new quickChart(120, 100);
+            quickChart chart = new quickChart(200, 150);
             chart.SetdrawQuality = "32bit";
             chart.SetLineColor = "#FF0000";
             chart.Values = values;
             return chart;
+        }
+
+        private static Boolean samePixels(Bitmap a, Bitmap b)
+        {
+            for (int x = 0; x < a.Width; x++)
+                for (int y = 0; y < a.Height; y++)
+                    if (a.GetPixel(x, y) != b.GetPixel(x, y))
+                        return false;
+            return true;
         }
 
         [Fact]
@@ -43,9 +52,35 @@ namespace Win10_CPUMonitor.Tests
 
             Assert.True(TestProfile.HasPixel(drawn, "#FF0000"));
             Assert.False(TestProfile.HasPixel(background, "#FF0000"));
-            for (int x = 0; x < before.Width; x++)
-                for (int y = 0; y < before.Height; y++)
-                    Assert.Equal(before.GetPixel(x, y), background.GetPixel(x, y));
+            Assert.True(samePixels(before, background));
+        }
+
+        // One chart asked again for its background and for its data gives the same pictures.
+        [Fact]
+        public void DrawingAgainOnOneChartGivesTheSamePictures()
+        {
+            quickChart chart = newChart(new long[] { 10, 90, 10, 90 });
+            Bitmap background = chart.Draw(true);
+            Assert.True(samePixels(background, chart.Draw(true)));
+
+            Bitmap drawn = chart.Draw(false, background);
+            Assert.True(samePixels(drawn, chart.Draw(false, background)));
+        }
+
+        [Fact]
+        public void NewChartDoesNotKeepAnotherChartsScaleOrSecondLineColor()
+        {
+            long[] values = { 10, 90, 10, 90 };
+            quickChart chart = newChart(values);
+            chart.ValuesB = values;
+            Bitmap plain = chart.Draw();
+            quickChart other = newChart(values);
+            other.ForceHighestValue = 1000;
+            other.SetBLineColor = "#00FF00";
+
+            chart = newChart(values);
+            chart.ValuesB = values;
+            Assert.True(samePixels(plain, chart.Draw()));
         }
     }
 }
