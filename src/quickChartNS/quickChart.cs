@@ -704,16 +704,16 @@ namespace quickChartNS
                 int Wtemp = Width - (LeftRightSpace * 2) - (BCS * 2) + BCS;
                 if (drawFromNull)
                     Wtemp -= BCS / 2;
-                int lastValue = 0;
+                int dataArrayBL = 0;
                 try
                 {
-                    lastValue = dataArrayB.GetLength(0);
+                    dataArrayBL = dataArrayB.GetLength(0);
                 }
                 catch { }
                 float pointMultiplier = 0f;
                 // Spacing comes from the longer of the two series so both fit the same width.
-                if (lastValue > dataArrayL)
-                    pointMultiplier = (float)Wtemp / lastValue;
+                if (dataArrayBL > dataArrayL)
+                    pointMultiplier = (float)Wtemp / dataArrayBL;
                 else
                     pointMultiplier = (float)Wtemp / dataArrayL;
 
@@ -727,9 +727,9 @@ namespace quickChartNS
 
                 // With a second series on a shared scale, its values widen the range and all point
                 // labels are switched off.
-                if ((lastValue > 0) && (!independentLines))
+                if ((dataArrayBL > 0) && (!independentLines))
                 { 
-                    for (int i = 0; i < lastValue; i++)
+                    for (int i = 0; i < dataArrayBL; i++)
                     {
                         if (highestValue < dataArrayB[i]) highestValue = dataArrayB[i];
                         if (lowestValue > dataArrayB[i]) lowestValue = dataArrayB[i];
@@ -818,13 +818,13 @@ namespace quickChartNS
 
                // Independent lines give the second series its own top, so its height is not
                // comparable with the first series.
-               if ((lastValue > 0) && (independentLines))
+               if ((dataArrayBL > 0) && (independentLines))
                {
                    noText = true;
                    showAllTexts = false;
                    highestValue = 0;
                    lowestValue = 10000000;
-                   for (int i = 0; i < lastValue; i++)
+                   for (int i = 0; i < dataArrayBL; i++)
                    {
                        if (highestValue < dataArrayB[i]) highestValue = dataArrayB[i];
                        if (lowestValue > dataArrayB[i]) lowestValue = dataArrayB[i];
@@ -836,7 +836,7 @@ namespace quickChartNS
 
                 lineY = 0;
                 lineYp = 0;
-                for (int i = 0; i < lastValue; i++)
+                for (int i = 0; i < dataArrayBL; i++)
                 {
                     lineY = drawBottom - (float)dataArrayB[i] / (float)highestValue * drawHeight;
 
@@ -848,7 +848,7 @@ namespace quickChartNS
                      }
                      else
                      {
-                        if (i == lastValue - 1)
+                        if (i == dataArrayBL - 1)
                         {
                             if (arrowLineEnd)
                                 pen_fillColorB.EndCap = LineCap.ArrowAnchor;
