@@ -316,7 +316,7 @@ namespace quickChartNS
             }
         }
 
-        public bool DrawBacgkroundCells
+        public bool DrawBackgroundCells
         {
             set
             {
