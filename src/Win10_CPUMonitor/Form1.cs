@@ -266,7 +266,7 @@ namespace Win10_CPUMonitor
             chart.SetCellColor = CellColor;
             chart.SetHeadercolor = HeaderColor;
             chart.SetQualityLevel = drawQuality;
-            chart.SetdrawQuality = drawColors;
+            chart.SetDrawColors = drawColors;
             chart.ForceHighestValue = ChartAutoZoom ? -1 : 100;
             chart.Values = cpuHistory;
             if (DrawFrequency)

@@ -141,9 +141,9 @@ namespace quickChartNS
         }
 
         /// <summary>
-        /// Draw quality: 16bit, 24bit or 32bit
+        /// Draw colors: 16bit, 24bit or 32bit
         /// </summary>
-        public string SetdrawQuality
+        public string SetDrawColors
         {
             set
             {

@@ -10,7 +10,7 @@ namespace Win10_CPUMonitor.Tests
         private static quickChart newChart(long[] values)
         {
             quickChart chart = new quickChart(200, 150);
-            chart.SetdrawQuality = "32bit";
+            chart.SetDrawColors = "32bit";
             chart.SetLineColor = "#FF0000";
             chart.Values = values;
             return chart;
