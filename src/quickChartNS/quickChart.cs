@@ -628,7 +628,7 @@ namespace quickChartNS
 
             long highestValue, lowestValue;
             int drawHeight, drawBottom;
-            SizeF markerWidth;
+            SizeF waterMarkSize;
 
             // drawing background and basement
             if (!reUseBitmap)
@@ -879,10 +879,10 @@ namespace quickChartNS
                 graph.DrawString("High: " + highestValue.ToString() + " / Low: " + lowestValue.ToString(), font_legendText, textColor, x2Space, BCS * 3 + fontSize);
             }
             
-            markerWidth = graph.MeasureString(waterMark, font_legendText);
+            waterMarkSize = graph.MeasureString(waterMark, font_legendText);
             // The watermark is right-aligned to the right margin and sits BCS above the bottom
             // edge.
-            graph.DrawString(waterMark, font_legendText, waterMarkColor, Width - markerWidth.Width - LeftRightSpace, Height - markerWidth.Height - BCS);
+            graph.DrawString(waterMark, font_legendText, waterMarkColor, Width - waterMarkSize.Width - LeftRightSpace, Height - waterMarkSize.Height - BCS);
                 
 
             // Only the Graphics is released after every full draw; pens and fonts stay for the next
