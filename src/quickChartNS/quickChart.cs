@@ -638,8 +638,8 @@ namespace quickChartNS
                     // Cells that do not fit are dropped by integer division. With defaults (512 -
                     // 90) / 5 = 84, minus 1 gives 83 columns, and (256 - 90) / 5 = 33, minus 1
                     // gives 32 rows. BCS must be above zero.
-                    int colCount = System.Convert.ToInt16((Width - LeftRightSpace * 2) / BCS) - 1;
-                    int rowCount = System.Convert.ToInt16((Height - TopDownSpace * 2) / BCS) - 1;
+                    int colCount = (Width - LeftRightSpace * 2) / BCS - 1;
+                    int rowCount = (Height - TopDownSpace * 2) / BCS - 1;
                     int bmBottom = y2Coordinate - BCS;
                     int bmRight = Width - LeftRightSpace - BCS;
                     int bmTemp = 0;
@@ -752,7 +752,7 @@ namespace quickChartNS
                 // Without showAllTexts only this middle point and the last are labelled, for example
                 // index 50 of 100.
                 if (!noText)
-                    oneMarker = (int)Math.Truncate(Convert.ToDouble(dataArrayL) / 2);
+                    oneMarker = dataArrayL / 2;
 
                 //draw starting point
 
@@ -764,7 +764,7 @@ namespace quickChartNS
                 {
                     // For example value 50 with highest 100 and drawHeight 156 gives y = 206 - 78
                     // = 128.
-                    lineY = drawBottom - (float)dataArray[i] / (float)highestValue * drawHeight;
+                    lineY = drawBottom - (float)dataArray[i] / highestValue * drawHeight;
                     if (showTexts)
                         markerText = textArray[i];
                     else
@@ -838,7 +838,7 @@ namespace quickChartNS
                 lineYp = 0;
                 for (int i = 0; i < dataArrayBL; i++)
                 {
-                    lineY = drawBottom - (float)dataArrayB[i] / (float)highestValue * drawHeight;
+                    lineY = drawBottom - (float)dataArrayB[i] / highestValue * drawHeight;
 
                     
                      if (i == 0)
